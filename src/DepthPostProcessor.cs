@@ -56,7 +56,7 @@ namespace  AlreLin.SBPostProcessors
             if (WELRORIOPostProcessorsEntity.DepthMap == null)
             {
                 WELRORIOPostProcessorsEntity.DepthMap  = new RenderTarget2D(GraphicsDeviceManager.GraphicsDevice, PreviousViewport.Width, PreviousViewport.Height,
-               false, SurfaceFormat.Single, DepthFormat.Depth24, 1, RenderTargetUsage.PlatformContents);
+               false, SurfaceFormat.Single, DepthFormat.Depth24, 0, RenderTargetUsage.PlatformContents);
             }
 
             GraphicsDeviceManager.GraphicsDevice.SetRenderTarget(WELRORIOPostProcessorsEntity.DepthMap);

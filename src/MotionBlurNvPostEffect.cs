@@ -1,14 +1,10 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using SynapseGaming.LightingSystem.Core.Lights;
-using SynapseGaming.LightingSystem.Core.Preferences;
 using SynapseGaming.LightingSystem.Effects;
-using SynapseGaming.LightingSystem.Effects.Passes;
 using SynapseGaming.LightingSystem.Editor;
 using SynapseGaming.LightingSystem.Rendering;
 using SynapseGaming.LightingSystem.Rendering.Deferred;
 using SynapseGaming.LightingSystem.Core;
-using SynapseGaming.LightingSystem.Core.Preferences.Deferred;
 
 
 namespace AlreLin.SBPostProcessors

@@ -1,15 +1,11 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using SynapseGaming.LightingSystem.Core.Lights;
-using SynapseGaming.LightingSystem.Core.Preferences;
 using SynapseGaming.LightingSystem.Editor;
 using SynapseGaming.LightingSystem.Effects;
-using SynapseGaming.LightingSystem.Effects.Passes;
 using SynapseGaming.LightingSystem.Rendering;
 using System;
 using SynapseGaming.LightingSystem.Core;
-using SynapseGaming.LightingSystem.Core.Preferences.Deferred;
 
 namespace AlreLin.SBPostProcessors
 {

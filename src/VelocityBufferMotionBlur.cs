@@ -10,7 +10,6 @@ using SynapseGaming.LightingSystem.Core;
 using SynapseGaming.LightingSystem.Components;
 using SynapseGaming.LightingSystem.Editor;
 using SynapseGaming.LightingSystem.Rendering;
-using SynapseGaming.LightingSystem.Effects.Passes;
 
 
 

@@ -9,7 +9,6 @@ using SynapseGaming.LightingSystem.Core;
 using SynapseGaming.LightingSystem.Components;
 using SynapseGaming.LightingSystem.Editor;
 using SynapseGaming.LightingSystem.Rendering;
-using SynapseGaming.LightingSystem.Effects.Passes;
 using SynapseGaming.LightingSystem.Serialization;
 
 

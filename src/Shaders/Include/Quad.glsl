@@ -1,0 +1,15 @@
+#version 130
+// Full-frame quad: clip-space position and texture coordinate passed through.
+in vec4 POSITION0;
+in vec2 TEXCOORD0;
+uniform vec4 posFixup;
+out vec2 texCoord;
+
+void main()
+{
+    gl_Position = POSITION0;
+    texCoord = TEXCOORD0;
+    gl_Position.y = gl_Position.y * posFixup.y;
+    gl_Position.xy += posFixup.zw * gl_Position.ww;
+    gl_Position.z = gl_Position.z * 2.0 - gl_Position.w;
+}

@@ -1,0 +1,47 @@
+using AlreLin.SBPostProcessors.Example;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+using SynapseGaming.LightingSystem.Core;
+using Xunit;
+
+namespace AlreLin.SBPostProcessors.Tests
+{
+    public class DepthPostProcessorTests
+    {
+        [Fact]
+        public void ForwardEntityFillsDepthMapAndPassesFrameThrough()
+        {
+            Gpu.Run(device =>
+            {
+                ExampleScene scene = Gpu.Scene(device, false);
+                scene.AddPostProcessors();
+                Color[] drawn = Gpu.Drawn(device, scene, Matrix.Identity);
+
+                scene.RenderFrame(Matrix.Identity);
+
+                Assert.Equal(0, Gpu.Differences(Gpu.BackBuffer(device), drawn));
+                float[] depth = new float[160 * 120];
+                WELRORIOPostProcessorsEntity.DepthMap.GetData(depth);
+                float near = depth[60 * 160 + 45], far = depth[60 * 160 + 120];
+                Assert.InRange(near, 0.03f, 0.06f);
+                Assert.InRange(far, 0.2f, 0.3f);
+            });
+        }
+
+        [Fact]
+        public void ManualInitGivesShaderContentOfItsOwn()
+        {
+            Gpu.Run(device =>
+            {
+                WELRORIOPostProcessorsEntity entity = Gpu.Scene(device, true).AddPostProcessors();
+                ResourceContentManager content = entity.ShaderContent;
+
+                entity.ManualInit(SunBurnCoreSystem.Instance.Services);
+
+                Assert.NotSame(content, entity.ShaderContent);
+                Assert.NotNull(entity.ShaderContent.Load<Effect>("DepthXbox"));
+            });
+        }
+    }
+}
