@@ -44,6 +44,10 @@ namespace  AlreLin.SBPostProcessors
             // first fill are not drawn into the map.
             if (!WELRORIOPostProcessorsEntity.GenerateDepthMap)
             {
+                // The user's own map stands in for the generated one, and the frame still passes
+                // through.
+                WELRORIOPostProcessorsEntity.DepthMap = WELRORIOPostProcessorsEntity.UserGeneratedDepthMap;
+                CopyFrame();
                 return;
             }
 
@@ -72,6 +76,14 @@ namespace  AlreLin.SBPostProcessors
             }
 
             GraphicsDeviceManager.GraphicsDevice.SetRenderTarget(PreviousRenderTarget);
+            CopyFrame();
+        }
+
+        /// <summary>
+        /// Copies the frame into the target that is set.
+        /// </summary>
+        private void CopyFrame()
+        {
             // The Color technique copies the scene render into the previous target.
             depthEffect.CurrentTechnique = depthEffect.Techniques["Color"];
             GraphicsDeviceManager.GraphicsDevice.Textures[0] = ProcessorRenderTarget;

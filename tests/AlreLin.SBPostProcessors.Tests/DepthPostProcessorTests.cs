@@ -1,3 +1,4 @@
+using System.Linq;
 using AlreLin.SBPostProcessors.Example;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
@@ -26,6 +27,27 @@ namespace AlreLin.SBPostProcessors.Tests
                 float near = depth[60 * 160 + 45], far = depth[60 * 160 + 120];
                 Assert.InRange(near, 0.03f, 0.06f);
                 Assert.InRange(far, 0.2f, 0.3f);
+            });
+        }
+
+        [Fact]
+        public void UserDepthMapIsReadWhenGenerationIsOff()
+        {
+            Gpu.Run(device =>
+            {
+                ExampleScene scene = Gpu.Scene(device, false);
+                scene.AddPostProcessors().Components.Add(new DepthOfFieldComponent { FocalDistance = 5, FocalWidth = 4, FarPlane = 0 });
+                Color[] drawn = Gpu.Drawn(device, scene, Matrix.Identity);
+                RenderTarget2D userMap = new RenderTarget2D(device, 160, 120, false, SurfaceFormat.Single, DepthFormat.None);
+                userMap.SetData(Enumerable.Repeat(0.05f, 160 * 120).ToArray());
+                WELRORIOPostProcessorsEntity.GenerateDepthMap = false;
+                WELRORIOPostProcessorsEntity.UserGeneratedDepthMap = userMap;
+
+                scene.RenderFrame(Matrix.Identity);
+                scene.RenderFrame(Matrix.Identity);
+
+                Assert.Same(userMap, WELRORIOPostProcessorsEntity.DepthMap);
+                Assert.Equal(0, Gpu.Differences(Gpu.BackBuffer(device), drawn));
             });
         }
 
