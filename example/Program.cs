@@ -21,7 +21,7 @@ namespace AlreLin.SBPostProcessors.Example
         public ExampleGame(string[] args)
         {
             this.args = args;
-            new GraphicsDeviceManager(this) { PreferredBackBufferWidth = 800, PreferredBackBufferHeight = 480 };
+            new GraphicsDeviceManager(this) { PreferredBackBufferWidth = 800, PreferredBackBufferHeight = 480, PreferHalfPixelOffset = true };
         }
 
         private bool Wants(string name)

@@ -14,7 +14,8 @@ using Xunit;
 namespace AlreLin.SBPostProcessors.Tests
 {
     /// <summary>
-    /// Runs test bodies on the one thread that owns MonoGame's graphics device (a 160x120 window).
+    /// Runs test bodies on the one thread that owns MonoGame's graphics device (a 160x120 window,
+    /// with XNA's Direct3D 9 pixel centres, as the example host has them).
     /// </summary>
     internal static class Gpu
     {
@@ -30,7 +31,7 @@ namespace AlreLin.SBPostProcessors.Tests
             Thread thread = new Thread(() =>
             {
                 Game game = new Game();
-                GraphicsDeviceManager graphics = new GraphicsDeviceManager(game) { PreferredBackBufferWidth = 160, PreferredBackBufferHeight = 120 };
+                GraphicsDeviceManager graphics = new GraphicsDeviceManager(game) { PreferredBackBufferWidth = 160, PreferredBackBufferHeight = 120, PreferHalfPixelOffset = true };
                 ((IGraphicsDeviceManager)graphics).CreateDevice();
                 new SunBurnCoreSystem(game.Services);
                 ready.Set();
@@ -97,11 +98,12 @@ namespace AlreLin.SBPostProcessors.Tests
         }
 
         /// <summary>
-        /// How many pixels of a frame differ from another by more than a small tolerance.
+        /// How many pixels of a frame differ from another by more than a small tolerance (linear
+        /// sampling a hundredth of a pixel off, as the half-pixel offsets leave it).
         /// </summary>
         public static int Differences(Color[] frame, Color[] other)
         {
-            return frame.Zip(other, (a, b) => Math.Abs(a.R - b.R) + Math.Abs(a.G - b.G) + Math.Abs(a.B - b.B) > 6).Count(differs => differs);
+            return frame.Zip(other, (a, b) => Math.Abs(a.R - b.R) + Math.Abs(a.G - b.G) + Math.Abs(a.B - b.B) > 24).Count(differs => differs);
         }
     }
 }
