@@ -24,12 +24,8 @@ namespace SynapseGaming.LightingSystem.Core
     public interface IManager
     {
         Type ManagerType { get; }
-        int ManagerProcessOrder { get; set; }
-        IManagerServiceProvider OwnerSceneInterface { get; }
         void ApplyPreferences(ISystemPreferences preferences);
         void Update(GameTime gameTime);
-        void Clear();
-        void Unload();
     }
 
     /// <summary>
@@ -161,7 +157,6 @@ namespace SynapseGaming.LightingSystem.Core
 
     public interface ISceneEntity
     {
-        string Name { get; }
         Collection<BaseComponent> Components { get; }
     }
 
@@ -176,7 +171,6 @@ namespace SynapseGaming.LightingSystem.Core
             Init(string.Empty, false);
         }
 
-        public string Name { get; private set; }
         public bool InfiniteBounds { get; private set; }
         public Collection<BaseComponent> Components { get; private set; }
 
@@ -185,7 +179,6 @@ namespace SynapseGaming.LightingSystem.Core
         /// </summary>
         protected virtual void Init(string name, bool infinitebounds)
         {
-            Name = name;
             InfiniteBounds = infinitebounds;
         }
 
@@ -225,11 +218,6 @@ namespace SynapseGaming.LightingSystem.Core
         public void Submit(ISceneEntity entity)
         {
             Entities.Add(entity);
-        }
-
-        public void Remove(ISceneEntity entity)
-        {
-            Entities.Remove(entity);
         }
 
         /// <summary>
@@ -317,12 +305,6 @@ namespace SynapseGaming.LightingSystem.Core
         {
             if (PostProcessManager != null)
                 PostProcessManager.EndFrameRendering();
-        }
-
-        public void Unload()
-        {
-            foreach (IManager manager in managers.Values)
-                manager.Unload();
         }
     }
 }

@@ -197,26 +197,11 @@ namespace SynapseGaming.LightingSystem.Rendering
             get { return typeof(IRenderManager); }
         }
 
-        public int ManagerProcessOrder { get; set; }
-
-        public IManagerServiceProvider OwnerSceneInterface
-        {
-            get { return SceneInterface.ActiveSceneInterface; }
-        }
-
         public void ApplyPreferences(ISystemPreferences preferences)
         {
         }
 
         public void Update(GameTime gameTime)
-        {
-        }
-
-        public void Clear()
-        {
-        }
-
-        public void Unload()
         {
         }
 
