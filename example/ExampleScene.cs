@@ -87,14 +87,20 @@ namespace AlreLin.SBPostProcessors.Example
             Scene.RenderManager.Render();
         }
 
+        /// <summary>
+        /// Ends frame rendering, which runs the post-processors' ends.
+        /// </summary>
         public void EndFrame()
         {
             Scene.EndFrameRendering();
         }
 
-        public void RenderFrame(Matrix view)
+        /// <summary>
+        /// Updates and renders one frame; without a game time, with a zero one.
+        /// </summary>
+        public void RenderFrame(Matrix view, GameTime gameTime = null)
         {
-            BeginFrame(view, new GameTime());
+            BeginFrame(view, gameTime ?? new GameTime());
             EndFrame();
         }
     }

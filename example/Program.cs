@@ -57,8 +57,7 @@ namespace AlreLin.SBPostProcessors.Example
         {
             time += (float)gameTime.ElapsedGameTime.TotalSeconds;
             movingBox.World = Matrix.CreateTranslation(3 * (float)Math.Sin(4 * time), -1, -8);
-            scene.BeginFrame(Matrix.CreateRotationY(0.5f * (float)Math.Sin(1.5f * time)), gameTime);
-            scene.EndFrame();
+            scene.RenderFrame(Matrix.CreateRotationY(0.5f * (float)Math.Sin(1.5f * time)), gameTime);
             base.Draw(gameTime);
         }
 
