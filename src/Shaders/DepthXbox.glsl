@@ -19,9 +19,7 @@ void main()
     vec4 position = POSITION0 * mat4(World[0], World[1], World[2], World[3]) * mat4(View[0], View[1], View[2], View[3]);
     viewPosition = position.xyz;
     gl_Position = position * mat4(Projection[0], Projection[1], Projection[2], Projection[3]);
-    gl_Position.y = gl_Position.y * posFixup.y;
-    gl_Position.xy += posFixup.zw * gl_Position.ww;
-    gl_Position.z = gl_Position.z * 2.0 - gl_Position.w;
+#include Include/PositionFixup.glsl
 }
 
 #pixel DepthPS

@@ -25,9 +25,7 @@ void main()
         * mat4(g_matProj[0], g_matProj[1], g_matProj[2], g_matProj[3]);
     previous = POSITION0 * mat4(g_matPrevWorldViewProj[0], g_matPrevWorldViewProj[1], g_matPrevWorldViewProj[2], g_matPrevWorldViewProj[3]);
     gl_Position = current;
-    gl_Position.y = gl_Position.y * posFixup.y;
-    gl_Position.xy += posFixup.zw * gl_Position.ww;
-    gl_Position.z = gl_Position.z * 2.0 - gl_Position.w;
+#include Include/PositionFixup.glsl
 }
 
 #pixel VelocityPS

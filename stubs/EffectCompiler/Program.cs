@@ -5,7 +5,7 @@
 // An effect source holds these directive lines; every other line belongs to the shader above it:
 //   #parameter float|float2|float3|float4|float4x4 Name[Count]   an effect parameter, Count optional
 //   #vertex Name / #pixel Name                                    starts a GLSL shader
-//   #include File                                                the text of File, beside the source
+//   #include File                                                the text of File, beside the includer
 //   #technique Name VertexShader PixelShader                      a technique of one pass
 // Each parameter is its own constant buffer, uploaded as "uniform vec4 Name[n]" (a matrix takes four
 // vec4s as MonoGame stores it, an array one vec4 an element); a shader uses the parameters that it

@@ -9,7 +9,5 @@ void main()
 {
     gl_Position = POSITION0;
     texCoord = TEXCOORD0;
-    gl_Position.y = gl_Position.y * posFixup.y;
-    gl_Position.xy += posFixup.zw * gl_Position.ww;
-    gl_Position.z = gl_Position.z * 2.0 - gl_Position.w;
+#include PositionFixup.glsl
 }
