@@ -53,6 +53,7 @@ namespace AlreLin.SBPostProcessors
         public DepthOfFieldPostEffect(ContentManager content, float nearPlane, float farPlane)
         {
             depthOfField = content.Load<Effect>("DepthOfField");
+            DOFSampleCount = 8;
             NearPlane = nearPlane;
             FarPlane = farPlane;
         }

@@ -90,15 +90,26 @@ namespace AlreLin.SBPostProcessors.Tests
         {
             Gpu.Run(device =>
             {
-                ExampleScene scene = Gpu.Scene(device, true);
+                ExampleScene scene = Gpu.Scene(device, false);
                 Color[] drawn = Gpu.Drawn(device, scene, Matrix.Identity);
+                int nearEdge = Array.FindLastIndex(drawn, 60 * 160, 160, pixel => pixel == Color.Red);
+                int farEdge = Array.FindIndex(drawn, 60 * 160, 160, pixel => pixel == Color.White);
                 scene.AddPostProcessors();
-                scene.Scene.PostProcessManager.AddPostProcessor(new DepthOfFieldPostEffect(new DepthOfFieldContent(SunBurnCoreSystem.Instance.Services), 0.1f, 100));
+                DepthOfFieldPostEffect effect = new DepthOfFieldPostEffect(new DepthOfFieldContent(SunBurnCoreSystem.Instance.Services), 0.1f, 100);
+                scene.Scene.PostProcessManager.AddPostProcessor(effect);
 
                 scene.ApplyPreferences(DetailPreference.High);
                 scene.RenderFrame(Matrix.Identity);
 
                 Assert.Equal(0, Gpu.Differences(Gpu.BackBuffer(device), drawn));
+
+                effect.Enabled = true;
+                effect.FocalDistance = 5;
+                effect.FocalWidth = 4;
+                scene.RenderFrame(Matrix.Identity);
+                Color[] frame = Gpu.BackBuffer(device);
+                Assert.Equal(drawn[nearEdge], frame[nearEdge]);
+                Assert.NotEqual(drawn[farEdge + 1], frame[farEdge + 1]);
             });
         }
     }
