@@ -41,6 +41,17 @@ namespace AlreLin.SBPostProcessors.Tests
             return component;
         }
 
+        /// <summary>
+        /// On the middle row, the near box's right edge is as drawn and the far box's left edge is not.
+        /// </summary>
+        private static void AssertBlursFarBoxOnly(Color[] frame, Color[] drawn)
+        {
+            int nearEdge = Array.FindLastIndex(drawn, 60 * 160, 160, pixel => pixel == Color.Red);
+            int farEdge = Array.FindIndex(drawn, 60 * 160, 160, pixel => pixel == Color.White);
+            Assert.Equal(drawn[nearEdge], frame[nearEdge]);
+            Assert.NotEqual(drawn[farEdge + 1], frame[farEdge + 1]);
+        }
+
         [Fact]
         public void BlursOutsideFocusOnlyAndCopiesWhenDisabled()
         {
@@ -49,14 +60,10 @@ namespace AlreLin.SBPostProcessors.Tests
                 ExampleScene scene = Gpu.Scene(device, false);
                 DepthOfFieldComponent component = AddDepthOfField(scene);
                 Color[] drawn = Gpu.Drawn(device, scene, Matrix.Identity);
-                int nearEdge = Array.FindLastIndex(drawn, 60 * 160, 160, pixel => pixel == Color.Red);
-                int farEdge = Array.FindIndex(drawn, 60 * 160, 160, pixel => pixel == Color.White);
 
                 scene.RenderFrame(Matrix.Identity);
                 scene.RenderFrame(Matrix.Identity);
-                Color[] frame = Gpu.BackBuffer(device);
-                Assert.Equal(drawn[nearEdge], frame[nearEdge]);
-                Assert.NotEqual(drawn[farEdge + 1], frame[farEdge + 1]);
+                AssertBlursFarBoxOnly(Gpu.BackBuffer(device), drawn);
 
                 component.Enabled = false;
                 scene.RenderFrame(Matrix.Identity);
@@ -92,8 +99,6 @@ namespace AlreLin.SBPostProcessors.Tests
             {
                 ExampleScene scene = Gpu.Scene(device, false);
                 Color[] drawn = Gpu.Drawn(device, scene, Matrix.Identity);
-                int nearEdge = Array.FindLastIndex(drawn, 60 * 160, 160, pixel => pixel == Color.Red);
-                int farEdge = Array.FindIndex(drawn, 60 * 160, 160, pixel => pixel == Color.White);
                 scene.AddPostProcessors();
                 DepthOfFieldPostEffect effect = new DepthOfFieldPostEffect(new DepthOfFieldContent(SunBurnCoreSystem.Instance.Services), 0.1f, 100);
                 scene.Scene.PostProcessManager.AddPostProcessor(effect);
@@ -107,9 +112,7 @@ namespace AlreLin.SBPostProcessors.Tests
                 effect.FocalDistance = 5;
                 effect.FocalWidth = 4;
                 scene.RenderFrame(Matrix.Identity);
-                Color[] frame = Gpu.BackBuffer(device);
-                Assert.Equal(drawn[nearEdge], frame[nearEdge]);
-                Assert.NotEqual(drawn[farEdge + 1], frame[farEdge + 1]);
+                AssertBlursFarBoxOnly(Gpu.BackBuffer(device), drawn);
             });
         }
     }
