@@ -43,8 +43,8 @@ namespace AlreLin.SBPostProcessors
         string blurTechnique;
 
         /// <summary>
-        /// Both targets are created once at the frame buffer size of the first enabled frame and
-        /// are not rebuilt if that size changes later.
+        /// Both targets are created at the frame buffer size of the first enabled frame after each
+        /// Unload, and swap places every enabled frame.
         /// </summary>
         RenderTarget2D velocityBuffer, lastVelocityBuffer;
 
@@ -184,12 +184,19 @@ namespace AlreLin.SBPostProcessors
         }
 
         /// <summary>
-        /// Clearing the buffer makes the next enabled frame refill it from every active scene mesh.
-        /// The manager calls this whenever processors are added or removed.
+        /// Clearing the buffer makes the next enabled frame refill it from every active scene mesh,
+        /// and rebuild the velocity targets. The manager calls this whenever processors are added or
+        /// removed.
         /// </summary>
         public override void Unload ( )
         {
             meshBuffer.Clear();
+            if ( velocityBuffer != null )
+            {
+                velocityBuffer.Dispose();
+                lastVelocityBuffer.Dispose();
+            }
+            velocityBuffer = lastVelocityBuffer = null;
             base.Unload();
         }
 
@@ -317,9 +324,10 @@ namespace AlreLin.SBPostProcessors
                 GraphicsDeviceManager.GraphicsDevice.SamplerStates[1] = SamplerState.PointClamp;
                 GraphicsDeviceManager.GraphicsDevice.SamplerStates[2] = SamplerState.PointClamp;
 
-                // This copies the reference only, so from the second frame on both fields point to
-                // the same target.
+                // Swap the targets, so this frame's velocities are the next frame's last ones.
+                RenderTarget2D swap = lastVelocityBuffer;
                 lastVelocityBuffer = velocityBuffer;
+                velocityBuffer = swap;
             }
             else
             {

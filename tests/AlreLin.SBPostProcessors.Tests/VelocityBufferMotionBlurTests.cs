@@ -11,15 +11,24 @@ namespace AlreLin.SBPostProcessors.Tests
     public class VelocityBufferMotionBlurTests
     {
         /// <summary>
-        /// Two frames, the box moved by the given amount in the second; true when the second frame
-        /// differs from the scene as drawn.
+        /// Three frames, the box still in the first two and moved by the given amount in the third;
+        /// true when the last frame differs from the scene as drawn.
         /// </summary>
         private static bool Smears(GraphicsDevice device, ExampleScene scene, SceneObject box, Vector3 move)
         {
             Vector3 position = new Vector3(1, 1, -6);
             box.World = Matrix.CreateTranslation(position);
             scene.RenderFrame(Matrix.Identity);
+            scene.RenderFrame(Matrix.Identity);
             box.World = Matrix.CreateTranslation(position + move);
+            return Smears(device, scene);
+        }
+
+        /// <summary>
+        /// True when the next frame differs from the scene as drawn.
+        /// </summary>
+        private static bool Smears(GraphicsDevice device, ExampleScene scene)
+        {
             Color[] drawn = Gpu.Drawn(device, scene, Matrix.Identity);
             scene.RenderFrame(Matrix.Identity);
             return Gpu.Differences(Gpu.BackBuffer(device), drawn) > 0;
@@ -40,6 +49,9 @@ namespace AlreLin.SBPostProcessors.Tests
                 scene.ApplyPreferences(DetailPreference.High);
 
                 Assert.True(Smears(device, scene, box, move));
+                // The frame after the move still blurs along the last frame's velocity.
+                Assert.True(Smears(device, scene));
+                Assert.False(Smears(device, scene));
                 Assert.False(Smears(device, scene, box, Vector3.Zero));
 
                 processor.Remove(box);
