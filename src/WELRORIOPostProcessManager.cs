@@ -87,10 +87,10 @@ namespace AlreLin.SBPostProcessors
         /// <param name="processor">Processor to inject</param>
         internal void InsertInternalProcessor(IPostProcessor processor)
         {
-            // Depth processors go before the last entry. On an empty list Count - 1 is -1 and
-            // Insert throws. Other types are not inserted at all.
+            // Depth processors go before the last entry, or first on an empty list. Other types
+            // are not inserted at all.
             if (processor is DepthPostProcessor)
-                postProcessors.Insert ( postProcessors.Count - 1, processor );
+                postProcessors.Insert ( Math.Max ( postProcessors.Count - 1, 0 ), processor );
             else if (processor is FullScreenQuadProcessor)
                 postProcessors.Insert(0, processor);
 

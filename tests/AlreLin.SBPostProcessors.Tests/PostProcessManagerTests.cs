@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using AlreLin.SBPostProcessors.Example;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using SynapseGaming.LightingSystem.Core;
 using SynapseGaming.LightingSystem.Rendering;
 using Xunit;
@@ -47,7 +48,7 @@ namespace AlreLin.SBPostProcessors.Tests
             Gpu.Run(device =>
             {
                 ExampleScene scene = Gpu.Scene(device, true);
-                scene.AddPostProcessors();
+                WELRORIOPostProcessorsEntity entity = scene.AddPostProcessors();
                 WELRORIOPostProcessManager manager = Assert.IsType<WELRORIOPostProcessManager>(scene.Scene.PostProcessManager);
                 List<string> log = new List<string>();
                 RecordingProcessor first = new RecordingProcessor("a", log);
@@ -76,6 +77,13 @@ namespace AlreLin.SBPostProcessors.Tests
                 manager.Unload();
                 scene.RenderFrame(Matrix.Identity);
                 Assert.Equal(new[] { "unload b" }, log);
+
+                // A depth processor inserted into the empty manager goes first.
+                log.Clear();
+                manager.InsertInternalProcessor(new DepthPostProcessor(entity.ShaderContent.Load<Effect>("DepthXbox")));
+                manager.AddPostProcessor(new RecordingProcessor("c", log));
+                scene.RenderFrame(Matrix.Identity);
+                Assert.Equal(new[] { "unload c", "begin c1", "end c" }, log);
             });
         }
     }
