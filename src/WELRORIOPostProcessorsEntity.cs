@@ -103,9 +103,10 @@ namespace AlreLin.SBPostProcessors
             if ( SceneInterface.ActiveSceneInterface.RenderManager is SynapseGaming.LightingSystem.Rendering.Forward.RenderManager )
             {
 
-                // Forward rendering always sets this to true here, overriding any serialized
-                // value.
-                GenerateDepthMap = true;
+                // Forward rendering turns this on here, unless the user has supplied
+                // UserGeneratedDepthMap.
+                if ( UserGeneratedDepthMap == null )
+                    GenerateDepthMap = true;
 
                 // Load the effects for the depth map if needed
                 depthEffect = content.Load<Effect> ( "DepthXbox" );

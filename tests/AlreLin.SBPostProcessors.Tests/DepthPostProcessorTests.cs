@@ -36,12 +36,12 @@ namespace AlreLin.SBPostProcessors.Tests
             Gpu.Run(device =>
             {
                 ExampleScene scene = Gpu.Scene(device, false);
-                scene.AddPostProcessors().Components.Add(new DepthOfFieldComponent { FocalDistance = 5, FocalWidth = 4, FarPlane = 0 });
-                Color[] drawn = Gpu.Drawn(device, scene, Matrix.Identity);
                 RenderTarget2D userMap = new RenderTarget2D(device, 160, 120, false, SurfaceFormat.Single, DepthFormat.None);
                 userMap.SetData(Enumerable.Repeat(0.05f, 160 * 120).ToArray());
                 WELRORIOPostProcessorsEntity.GenerateDepthMap = false;
                 WELRORIOPostProcessorsEntity.UserGeneratedDepthMap = userMap;
+                scene.AddPostProcessors().Components.Add(new DepthOfFieldComponent { FocalDistance = 5, FocalWidth = 4, FarPlane = 0 });
+                Color[] drawn = Gpu.Drawn(device, scene, Matrix.Identity);
 
                 scene.RenderFrame(Matrix.Identity);
                 scene.RenderFrame(Matrix.Identity);

@@ -73,6 +73,7 @@ namespace AlreLin.SBPostProcessors.Tests
         public static ExampleScene Scene(GraphicsDevice device, bool deferred)
         {
             WELRORIOPostProcessorsEntity.DepthMap = null;
+            WELRORIOPostProcessorsEntity.UserGeneratedDepthMap = null;
             ExampleScene scene = new ExampleScene(device, deferred);
             scene.AddBox(new Vector3(-1.2f, 0, -5), 2, Color.Red);
             scene.AddBox(new Vector3(6, 0, -30), 12, Color.White);
