@@ -40,8 +40,8 @@ namespace  AlreLin.SBPostProcessors
           
             base.EndFrameRendering();
             
-            // The mesh list below is gathered only while it is empty, so meshes added after the
-            // first fill are not drawn into the map.
+            // The mesh list below is gathered anew each frame, so the map follows meshes added to
+            // or removed from the scene.
             if (!WELRORIOPostProcessorsEntity.GenerateDepthMap)
             {
                 // The user's own map stands in for the generated one, and the frame still passes
@@ -52,8 +52,8 @@ namespace  AlreLin.SBPostProcessors
             }
 
             // collect all meshes 
-            if(sceneMeshes.Count < 1)
-                SceneInterface.ActiveSceneInterface.ObjectManager.FindFast(sceneMeshes);
+            sceneMeshes.Clear();
+            SceneInterface.ActiveSceneInterface.ObjectManager.FindFast(sceneMeshes);
 
             // Created lazily at the first frame's viewport size. Later size changes keep the
             // original dimensions.

@@ -27,6 +27,12 @@ namespace AlreLin.SBPostProcessors.Tests
                 float near = depth[60 * 160 + 45], far = depth[60 * 160 + 120];
                 Assert.InRange(near, 0.03f, 0.06f);
                 Assert.InRange(far, 0.2f, 0.3f);
+
+                // A box added after the first frame is drawn into the next frame's map.
+                scene.AddBox(new Vector3(-3, 3, -10), 1, Color.Green);
+                scene.RenderFrame(Matrix.Identity);
+                WELRORIOPostProcessorsEntity.DepthMap.GetData(depth);
+                Assert.InRange(depth[16 * 160 + 37], 0.08f, 0.12f);
             });
         }
 
