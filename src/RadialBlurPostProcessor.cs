@@ -176,9 +176,8 @@ namespace AlreLin.SBPostProcessors
         {
 
             // If the viewports dimension changed (i.e. resolution) then re-set the dimensions.
-            if (dim.X != PreviousViewport.Width)
+            if (dim.X != PreviousViewport.Width || dim.Y != PreviousViewport.Height)
             {
-                // Only a width change is detected, so a change in height alone leaves dim.Y stale.
                 dim.X = PreviousViewport.Width;
                 dim.Y = PreviousViewport.Height;
             }
@@ -202,8 +201,7 @@ namespace AlreLin.SBPostProcessors
                 radialBlurEffect.CurrentTechnique = radialBlurEffect.Techniques["RadialBlurX" + RadialBlurSamplesToApply];
                 // Set the BlurScale to be the passed in argument (Enabled == true) || 0 in value. 
                 radialBlurEffect.Parameters["radialBlurScaleFactor"].SetValue(Enabled ? BlurScale : 0.0f);
-                // dim tracks the current viewport for the shader, while the quad itself is drawn
-                // at the fixed construction size.
+                // dim tracks the current viewport for the shader, as does the quad below.
                 radialBlurEffect.Parameters["windowSize"].SetValue(dim);
             }
             else
@@ -217,7 +215,7 @@ namespace AlreLin.SBPostProcessors
             // Apply the current effect pass.
             radialBlurEffect.CurrentTechnique.Passes[0].Apply();
             // Draw the radial blur to the Render Target.
-            FullFrameQuad.Render(GraphicsDeviceManager.GraphicsDevice, width, height);
+            FullFrameQuad.Render(GraphicsDeviceManager.GraphicsDevice, PreviousViewport.Width, PreviousViewport.Height);
         }
 
         #endregion Private Members
