@@ -104,19 +104,15 @@ namespace  AlreLin.SBPostProcessors
                 graphics.SamplerStates[i] = SamplerState.PointClamp;
             }
 
-            if (effect is IRenderableEffect)
+            if (effect is IRenderableEffect effectIRE)
             {
-                IRenderableEffect effectIRE = (effect as IRenderableEffect);
-
                 effectIRE.World = mesh.World;
                 effectIRE.View = sceneState.View;
                 effectIRE.Projection = sceneState.Projection;
 
             }
-            else if (effect is IEffectMatrices)
+            else if (effect is IEffectMatrices effectIM)
             {
-                IEffectMatrices effectIM = (effect as IEffectMatrices);
-
                 effectIM.World = mesh.World;
                 effectIM.View = sceneState.View;
                 effectIM.Projection = sceneState.Projection;

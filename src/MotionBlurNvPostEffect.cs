@@ -121,7 +121,7 @@ namespace AlreLin.SBPostProcessors
             
             // Blur runs only when the camera rotation changed since the last blurred frame. A
             // camera that only moves position takes the plain copy path.
-            if ((CheckRotation()) && (Enabled == true))
+            if (CheckRotation() && Enabled)
             {
                 // configure post opaque states...
                 GraphicsDeviceManager.GraphicsDevice.DepthStencilState = DepthStencilState.None;
@@ -132,7 +132,7 @@ namespace AlreLin.SBPostProcessors
 
                 // The deferred renderer supplies its own depth buffer. Other renderers rely on the
                 // static depth map that the entity provides.
-                if(SceneInterface.ActiveSceneInterface.RenderManager as DeferredRenderManager != null)
+                if(SceneInterface.ActiveSceneInterface.RenderManager is DeferredRenderManager)
                 {
                     // configure texture resources: o[0] = current frame depth buffer
                     depth = SceneState.FrameBuffers.GetBuffer(FrameBufferType.Depth, true);
@@ -151,7 +151,7 @@ namespace AlreLin.SBPostProcessors
 
                 // Builds a name such as "CameraMotionBlur8". The name must match a technique in
                 // the shader.
-                blur.CurrentTechnique = (blur.Techniques["CameraMotionBlur" + MotionBlurSamplesToApply.ToString()]);
+                blur.CurrentTechnique = blur.Techniques["CameraMotionBlur" + MotionBlurSamplesToApply.ToString()];
 
                 blur.Parameters["g_ViewProjectionInverseMatrix"].SetValue(currentViewProjectionInverse);
                 

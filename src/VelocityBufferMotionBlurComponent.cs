@@ -89,7 +89,7 @@ namespace AlreLin.SBPostProcessors
             {
                 // The parent must be a WELRORIOPostProcessorsEntity whose ShaderContent is already
                 // created, in Init or ManualInit.
-                motionBlur = ( ( WELRORIOPostProcessorsEntity ) ( this.ParentObject ) ).ShaderContent.Load< Effect > (
+                motionBlur = ( ( WELRORIOPostProcessorsEntity ) this.ParentObject ).ShaderContent.Load< Effect > (
                     "VelocityBufferMotionBlurXbox" );
             }
             catch ( Exception ex )

@@ -94,7 +94,7 @@ namespace AlreLin.SBPostProcessors
                 return;
 
             // This replaces any content manager made by ManualInit.
-            content = new ResourceContentManager ( ( SunBurnCoreSystem.Instance ).Services, AlreLin.SBPostProcessors.ShaderResourceXbox.ResourceManager );
+            content = new ResourceContentManager ( SunBurnCoreSystem.Instance.Services, AlreLin.SBPostProcessors.ShaderResourceXbox.ResourceManager );
 
             // Each Init adds another manager to the active scene.
             SceneInterface.ActiveSceneInterface.AddManager ( new WELRORIOPostProcessManager ( SunBurnCoreSystem.Instance.GraphicsDeviceManager ) );
