@@ -144,7 +144,7 @@ namespace AlreLin.SBPostProcessors
 
                 // build up the inverse combined matrix used for decoding depth.
                 Matrix viewProjection = SceneState.View * SceneState.Projection;
-                // Worked example: a pixel's depth, unprojected through this inverse, gives a world
+                // A pixel's depth, unprojected through this inverse, gives a world
                 // position. Projecting that position with previousViewProjection gives its
                 // last-frame screen position.
                 currentViewProjectionInverse = Matrix.Invert(viewProjection);
